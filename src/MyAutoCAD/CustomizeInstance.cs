@@ -1,0 +1,9 @@
+namespace Autodesk.AutoCAD.MyAutoCAD
+{
+    public enum RunMode
+    {
+        Startup,
+        FromOptionDialog
+    }
+
+}
