@@ -539,7 +539,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                 {
                     profileGeneralKey.SetValue("QnewTemplate", Settings.TemplatePath);
                 }
-                else if (CustomDrawingTemplate.UsingCurrent == Settings.TemplateSetting)
+                else if (CustomDrawingTemplate.Default == Settings.TemplateSetting)
                 {
                     // delete the QnewTemplate value
                     profileGeneralKey.DeleteValue("QnewTemplate", false);
@@ -560,7 +560,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                     {
                         dwtFileName = string.Format(_templateFileNameFormat, sIndustry, sUnit);
                     }
-                    else if (DrawingUnits.Imperial == Settings.Units)
+                    else if (CustomUnitsType.Imperial == Settings.Units)
                     {
                         if (MyProductInfo.isLT)
                         {

@@ -9,11 +9,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 
 using Autodesk.AutoCAD.Runtime;
-using Autodesk.AutoCAD.Windows;
-using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
-using acApp = Autodesk.AutoCAD.ApplicationServices.Application;
 using Microsoft.Win32;
 
 namespace Autodesk.AutoCAD.MyAutoCAD

@@ -5,11 +5,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 
 using Autodesk.AutoCAD.Runtime;
-using Autodesk.AutoCAD.Windows;
-using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
-using acApp = Autodesk.AutoCAD.ApplicationServices.Application;
 using AsyncTimer = System.Windows.Forms.Timer;
 
 namespace Autodesk.AutoCAD.MyAutoCAD

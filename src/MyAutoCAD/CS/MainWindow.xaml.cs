@@ -72,7 +72,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             if(m_bSilentlyClose == false)
             {
                 TaskDlgUtil.ExitOption nOption;
-                if(MyAutoCADService.Instance.RunMode == RunMode.AsInitialSetup)
+                if(MyAutoCADService.Instance.RunMode == RunMode.Startup)
                     nOption = TaskDlgUtil.CancelInitialSetup(this);
                 else
                     nOption = TaskDlgUtil.CancelMyAutoCAD(this);

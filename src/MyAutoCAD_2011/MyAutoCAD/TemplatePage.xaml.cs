@@ -58,7 +58,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             this.DefaultRadioButton.Content = string.Format(defaultControlTextFormat, MyAutoCADService.Instance.ProductName);
             this.DefaultContextRadioButton.Content = string.Format(defaultControlTextFormat, MyAutoCADService.Instance.ProductName);
 
-            if (MyAutoCADService.Instance.RunMode == RunMode.FromCUI)
+            if (MyAutoCADService.Instance.RunMode == RunMode.Startup)
             {
                 string tipcontent = Module.GetStringResource("TemplatePage_TipText");
 
