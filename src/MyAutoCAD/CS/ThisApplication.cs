@@ -6,7 +6,8 @@ namespace Autodesk.AutoCAD.MyAutoCAD
     {        
         void IExtensionApplication.Initialize()
         {
-          
+            // Start the wizard as the initial setup
+            new MainWindow().ShowDialog();
         }
 
         void IExtensionApplication.Terminate()
