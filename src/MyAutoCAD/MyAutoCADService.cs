@@ -68,6 +68,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             if (!success)
             {
                 m_isAlreadyInit = false;
+                return;
             }
             m_isAlreadyInit = true;
         }
@@ -482,6 +483,9 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                                     exectionDetailInfo += Environment.NewLine
                                         + "roamableProfile File is not exist!";
                                 }
+
+                                MessageBox.Show(exectionDetailInfo, ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                return false;
                             }
 
                             using (RegistryKey profileGeneralKey = newProfileKey.OpenSubKey("General", true /* Setting value */))
@@ -795,7 +799,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             }
             catch (System.Exception ex)
             {
-                String.Format("Problem opening menu file: {0}", sourceMenuFile);
+                MessageBox.Show(String.Format("Problem opening menu file: {0}", sourceMenuFile), ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
 
@@ -817,6 +821,11 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                     break;
                 }
                 intUntitled++;
+
+                if (intUntitled == MaxWorkspaceCount)
+                {
+                    return false;
+                }
             }
 
             // Create new worksapce
@@ -847,7 +856,8 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             }
 
             // Add all DockingTools
-            using (RegistryKey hklm = LocalMachineRootKey.OpenSubKey("DockingTools"))
+            using (RegistryKey hklmRoot = LocalMachineRootKey)
+            using (RegistryKey hklm = (null == hklmRoot) ? null : hklmRoot.OpenSubKey("DockingTools"))
             {
                 if (null != hklm)
                 {
@@ -1126,7 +1136,12 @@ namespace Autodesk.AutoCAD.MyAutoCAD
         private void SetWorkspaceToolPalette(Workspace ws, MyAutoCADSettings settings)
         {
             // Display is accessed by ToolPalette window/command
-            WorkspaceDockableWindow dw = ws.DockableWindows[ws.DockableWindows.IndexOfClassName("{B17B40A6-2761-4BCC-BC48-2B8A465AA5EB}")];
+            int index = ws.DockableWindows.IndexOfClassName("{B17B40A6-2761-4BCC-BC48-2B8A465AA5EB}");
+            if (-1 == index)
+            {
+                return;
+            }
+            WorkspaceDockableWindow dw = ws.DockableWindows[index];
 
             OnOffIgnoreToggle autoHideToggle = OnOffIgnoreToggle.off;
             // Enable auto hide mode while user choose "Photo Rendering"
@@ -1395,6 +1410,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             return;

@@ -334,7 +334,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                 }
                 else
                 {
-                    int runcount = (int)MyAutoCADService.Instance.MyAutoCADRegKey.GetValue("RunCount", 0);
+                    int runcount = (int)pRegKey.GetValue("RunCount", 0);
                     pRegKey.SetValue("RunCount", (runcount + 1), RegistryValueKind.DWord);
                 }
             }

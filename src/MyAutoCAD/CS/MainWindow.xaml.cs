@@ -19,7 +19,10 @@ namespace Autodesk.AutoCAD.MyAutoCAD
         {
             MyAutoCADService.Instance.Init();
             if(!MyAutoCADService.Instance.IsAlreadyInit)
+            {
                 this.Close();
+                return;
+            }
 
             InitializeComponent();
             this.Closing += new CancelEventHandler(OnWindowClosing);
@@ -32,6 +35,9 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
         public void StartFromDialog(int isModal)
         {
+            if(!MyAutoCADService.Instance.IsAlreadyInit) // Closed by the constructor
+                return;
+
             MyAutoCADService.Instance.RunMode = RunMode.FromOptionDialog;
 
             if(isModal == 1) // Show as modal
@@ -83,9 +89,9 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                     using(RegistryKey regKey = MyAutoCADService.Instance.MyAutoCADRegKey)
                     {
                         if(regKey == null)
-                            return;
+                            break;
 
-                        int nRunCount = (int)MyAutoCADService.Instance.MyAutoCADRegKey.GetValue("RunCount", 0);
+                        int nRunCount = (int)regKey.GetValue("RunCount", 0);
                         regKey.SetValue("RunCount", ++nRunCount, RegistryValueKind.DWord);
                     }
                     break;

@@ -6,8 +6,10 @@ namespace Autodesk.AutoCAD.MyAutoCAD
     {        
         void IExtensionApplication.Initialize()
         {
-            // Start the wizard as the initial setup
-            new MainWindow().ShowDialog();
+            // Start the wizard as the initial setup, unless the window closed itself
+            MainWindow mainWindow = new MainWindow();
+            if (MyAutoCADService.Instance.IsAlreadyInit)
+                mainWindow.ShowDialog();
         }
 
         void IExtensionApplication.Terminate()

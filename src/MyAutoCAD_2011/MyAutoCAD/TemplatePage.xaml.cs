@@ -439,7 +439,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             {
                 if (profileKey == null)
                 {
-                    return string.Empty;
+                    return (dialog.ShowDialog() ?? false) ? dialog.FileName : string.Empty; // Browse without the profile's template folder
                 }
 
                 string profileName = (string)profileKey.GetValue(string.Empty, string.Empty);
@@ -453,14 +453,14 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                 {
                     if (userProfileKey == null)
                     {
-                        return string.Empty;
+                        return (dialog.ShowDialog() ?? false) ? dialog.FileName : string.Empty; // Browse without the profile's template folder
                     }
 
                     using (RegistryKey generalKey = userProfileKey.OpenSubKey("General", false))
                     {
                         if (generalKey == null)
                         {
-                            return string.Empty;
+                            return (dialog.ShowDialog() ?? false) ? dialog.FileName : string.Empty; // Browse without the profile's template folder
                         }
 
                         string templateFolder = (string)generalKey.GetValue("TemplatePath", string.Empty);

@@ -78,7 +78,10 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             HelpHyperlinkControl helpHyperlink = d as HelpHyperlinkControl;
 
             helpHyperlink.PART_HyperLink.Inlines.Clear();
-            helpHyperlink.PART_HyperLink.Inlines.Add(e.NewValue as string);
+            if (e.NewValue != null)
+            {
+                helpHyperlink.PART_HyperLink.Inlines.Add(e.NewValue as string);
+            }
             helpHyperlink.UpdateLayout();
         }
 
