@@ -18,7 +18,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
         private const int PageCount_AutoCADLT = 2;
         private const int MaxProfileCount = 99;
         private const int MaxWorkspaceCount = 99;
-        private static MyAutoCADService s_intance;
+        private static MyAutoCADService s_instance;
         private bool m_isAlreadyInit;
 
         private string m_newWorkspaceName = string.Empty;
@@ -30,18 +30,18 @@ namespace Autodesk.AutoCAD.MyAutoCAD
         private MainWindow m_mainWindow;
         private MyAutoCADSettings m_myAutoCADSettings = new MyAutoCADSettings();
 
-        private RunMode runMode;
+        private RunMode m_runMode;
 
         public static MyAutoCADService Instance
         {
             get
             {
-                if (s_intance == null)
+                if (s_instance == null)
                 {
-                    s_intance = new MyAutoCADService();
+                    s_instance = new MyAutoCADService();
                 }
 
-                return s_intance;
+                return s_instance;
             }
         }
 
@@ -73,7 +73,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             m_isAlreadyInit = true;
         }
 
-        #region Progrerties
+        #region Properties
         public ProductInfo MyProductInfo
         {
             get { return m_productInfo; }
@@ -127,13 +127,13 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             }
         }
 
-        private static string _location = null;
+        private static string s_location = null;
         public string ProductLocation 
         {
             get
             {
-                if (null != _location)
-                    return _location;
+                if (null != s_location)
+                    return s_location;
 
                 using (RegistryKey hklm = LocalMachineRootKey)
                 {
@@ -142,9 +142,9 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                         return String.Empty;
                     }
 
-                    _location = hklm.GetValue("Location", String.Empty) as string;
+                    s_location = hklm.GetValue("Location", String.Empty) as string;
                 }
-                return _location;
+                return s_location;
             }
         }
 
@@ -202,8 +202,8 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
         public RunMode RunMode
         {
-            get { return runMode; }
-            set { runMode = value; }
+            get { return m_runMode; }
+            set { m_runMode = value; }
         }
         #endregion
 
@@ -224,11 +224,11 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
         public string GetPageInfo(int iPageNumber)
         {
-            string _pageInfoFormatStr = Module.GetStringResource("PageInfo_Format");
+            string pageInfoFormat = Module.GetStringResource("PageInfo_Format");
 
-            if (!string.IsNullOrEmpty(_pageInfoFormatStr))
+            if (!string.IsNullOrEmpty(pageInfoFormat))
             {
-                return string.Format(_pageInfoFormatStr, iPageNumber, TotalPageCount);
+                return string.Format(pageInfoFormat, iPageNumber, TotalPageCount);
             }
 
             return string.Empty;
@@ -260,28 +260,28 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
         private Image GetLogo()
         {
-            string _logoResourceStr = string.Empty;
+            string logoResourceName = string.Empty;
 
             if (MyProductInfo.isAcad)
             {
-                _logoResourceStr = "InfoBar_Img_AutoCAD";
+                logoResourceName = "InfoBar_Img_AutoCAD";
             }
             else if (MyProductInfo.isLT)
             {
-                _logoResourceStr = "InfoBar_Img_AutoCADLT";
+                logoResourceName = "InfoBar_Img_AutoCADLT";
             }
             else
             {
-                _logoResourceStr = string.Empty;
+                logoResourceName = string.Empty;
             }
 
-            Image _logo = null;
-            if (!string.IsNullOrEmpty(_logoResourceStr))
+            Image logo = null;
+            if (!string.IsNullOrEmpty(logoResourceName))
             {
-                _logo = Module.GetImageResource(_logoResourceStr);
+                logo = Module.GetImageResource(logoResourceName);
             }
 
-            return _logo;
+            return logo;
         }
 
         public void WriteSettingsToRegistry()
@@ -300,16 +300,15 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
                 WriteStringToRegistry(hkcu, "DrawingTemplate", Settings.TemplateSetting.ToString());
 
-                int iWorkspace = Settings.CustomWorkspace;
-                WriteIntToRegistry(hkcu, "Component_3dModeling", 1 == (iWorkspace & 1) ? 1 : 0);
-                WriteIntToRegistry(hkcu, "Component_PRRendering", 2 == (iWorkspace & 2) ? 1 : 0);
-                WriteIntToRegistry(hkcu, "Component_Review", 4 == (iWorkspace & 4) ? 1 : 0);
-                WriteIntToRegistry(hkcu, "Component_SheetSet", 8 == (iWorkspace & 8) ? 1 : 0);
+                WriteIntToRegistry(hkcu, "Component_3dModeling", IsCustomWorkspaceSelected(Settings, CustomWorkspace.Modeling) ? 1 : 0);
+                WriteIntToRegistry(hkcu, "Component_PRRendering", IsCustomWorkspaceSelected(Settings, CustomWorkspace.PhotoRendering) ? 1 : 0);
+                WriteIntToRegistry(hkcu, "Component_Review", IsCustomWorkspaceSelected(Settings, CustomWorkspace.ReviewMarkup) ? 1 : 0);
+                WriteIntToRegistry(hkcu, "Component_SheetSet", IsCustomWorkspaceSelected(Settings, CustomWorkspace.SheetSets) ? 1 : 0);
 
                 int runCount = (int)hkcu.GetValue("RunCount", 0);
                 WriteIntToRegistry(hkcu, "RunCount", ++runCount);
 
-                if (RunMode.FromOptionDialog == runMode)
+                if (RunMode.FromOptionDialog == m_runMode)
                 {
                     WriteIntToRegistry(hkcu, "ShowBalloonEnabled", 2);
                 }
@@ -335,7 +334,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                 }
 
                 // Copy the keys
-                System.Collections.Generic.IEnumerable<string> subkeyNames = sourceKey.GetSubKeyNames();
+                string[] subkeyNames = sourceKey.GetSubKeyNames();
                 foreach (var subkeyName in subkeyNames)
                 {
                     using (RegistryKey sourceSubKey = sourceKey.OpenSubKey(subkeyName))
@@ -362,7 +361,6 @@ namespace Autodesk.AutoCAD.MyAutoCAD
         internal bool CreateNewAndSetCurrentProfile()
         {
             string sourceProfileName = string.Empty;
-            string _unnamedProfileName = Module.GetStringResource("UnnamedProfile");
 
             // Create a new profile, and set it as current.
             using (RegistryKey profilesKey = ProfileRegKey)
@@ -390,28 +388,28 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                 {
                     // Create a new empty profile
                     // profile name "Unnamed profile(%d)"
-                    string _newProfileStr = Module.GetStringResource("NewProfileFormat");
+                    string newProfileFormat = Module.GetStringResource("NewProfileFormat");
 
-                    bool b = false;
+                    bool bFound = false;
                     for (int i = 0; i < MaxProfileCount; i++)
                     {
                         if (0 == i) // null
                         {
-                            newProfileName = string.Format(_newProfileStr, string.Empty);
+                            newProfileName = string.Format(newProfileFormat, string.Empty);
                         }
                         else
                         {
-                            newProfileName = string.Format(_newProfileStr, i.ToString());
+                            newProfileName = string.Format(newProfileFormat, i.ToString());
                         }
 
                         if (!subKeyNames.Contains(newProfileName, StringComparer.OrdinalIgnoreCase))
                         {
-                            b = true;
+                            bFound = true;
                             break;
                         }
                     }
 
-                    if (!b)
+                    if (!bFound)
                     {
                         return false;
                     }
@@ -438,10 +436,10 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                             return false;
                         }
 
-                        #region Creat profile storage in current user.
+                        #region Create profile storage in current user.
                         // 1. Find the cache aws.
-                        string _unnamedProfileAWSPath = Module.GetStringResource("UnnamedProfileAWSPath");
-                        string cacheProfilePath = Path.Combine(strLocation, _unnamedProfileAWSPath);
+                        string unnamedProfileAWSPath = Module.GetStringResource("UnnamedProfileAWSPath");
+                        string cacheProfilePath = Path.Combine(strLocation, unnamedProfileAWSPath);
 
                         using (RegistryKey hkcu = CURootKey)
                         {
@@ -465,9 +463,9 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                             {
                                 SafeFileCopy(cacheProfilePath, roamableProfileFullFileName);
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
-                                string exectionDetailInfo = ".aws file creation exception"
+                                string exceptionDetailInfo = ".aws file creation exception"
                                         + Environment.NewLine
                                         + "cacheProfilePath: " + cacheProfilePath
                                         + Environment.NewLine
@@ -475,16 +473,16 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
                                 if (!Directory.Exists(roamableProfilePath))
                                 {
-                                    exectionDetailInfo += Environment.NewLine
+                                    exceptionDetailInfo += Environment.NewLine
                                         + "roamableProfile Directory is not exist!";
                                 }
                                 if (!File.Exists(roamableProfileFullFileName))
                                 {
-                                    exectionDetailInfo += Environment.NewLine
+                                    exceptionDetailInfo += Environment.NewLine
                                         + "roamableProfile File is not exist!";
                                 }
 
-                                MessageBox.Show(exectionDetailInfo, ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                MessageBox.Show(exceptionDetailInfo, ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 return false;
                             }
 
@@ -521,10 +519,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                 }
 
                 // Set the current profile
-                using (RegistryKey currentProfileKey = profilesKey)
-                {
-                    currentProfileKey.SetValue(String.Empty, m_newProfileName, RegistryValueKind.String);
-                }
+                profilesKey.SetValue(String.Empty, m_newProfileName, RegistryValueKind.String);
             }
             return true;
         }
@@ -556,13 +551,13 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
                     // Check if there is any template in the acade*.dwt in the current profile user path.
                     // if not, use the template int the roaming path
-                    string _templateFileNameFormat = Module.GetStringResource("TemplateFileNameFormat");
+                    string templateFileNameFormat = Module.GetStringResource("TemplateFileNameFormat");
                     string dwtFileName = string.Empty;
                     string sIndustry = Settings.Industry.ToString();
                     string sUnit = Settings.Units.ToString();
                     if (Settings.Industry != CustomIndustry.Other)
                     {
-                        dwtFileName = string.Format(_templateFileNameFormat, sIndustry, sUnit);
+                        dwtFileName = string.Format(templateFileNameFormat, sIndustry, sUnit);
                     }
                     else if (CustomUnitsType.Imperial == Settings.Units)
                     {
@@ -797,7 +792,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             {
                 srcCUI = new CustomizationSection(sourceMenuFile, false);
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 MessageBox.Show(String.Format("Problem opening menu file: {0}", sourceMenuFile), ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
@@ -805,15 +800,15 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
             // Create a new workspace.
             int intUntitled = 0;
-            string _wsStr = Module.GetStringResource("NewWorkspaceFormat");
+            string wsNameFormat = Module.GetStringResource("NewWorkspaceFormat");
             string wsName = string.Empty;
 
             for (; ; )
             {
-                wsName = string.Format(_wsStr, string.Empty);
+                wsName = string.Format(wsNameFormat, string.Empty);
                 if (intUntitled > 0 && intUntitled < MaxWorkspaceCount)
                 {
-                    wsName = string.Format(_wsStr, intUntitled.ToString());
+                    wsName = string.Format(wsNameFormat, intUntitled.ToString());
                 }
 
                 if (!WorkspaceExists(wsName, srcCUI))
@@ -833,11 +828,6 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
             // Create WSElement for each custom workspce.
             this.CreateESWsForNewWorkspace(newWorkspace);
-
-            if (null == newWorkspace)
-            {
-                return false;
-            }
 
             srcCUI.UpdateWorkspaceConfig(newWorkspace.Name, true, false);
             SetWorkspace(newWorkspace, Settings);
@@ -868,7 +858,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                         {
                             if (-1 == ws.DockableWindows.IndexOfClassName(key))
                             {
-                                WorkspaceDockableWindow wsDockableWindow = new WorkspaceDockableWindow(ws, key, (string)keyInfo.GetValue("Name"), (string)keyInfo.GetValue("Command"));
+                                new WorkspaceDockableWindow(ws, key, (string)keyInfo.GetValue("Name"), (string)keyInfo.GetValue("Command"));
                                 ws.SetIsModified();
                             }
                         }
@@ -920,7 +910,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
         private void InitESWPropertyByClassName(Workspace ws, string eswClassName,
                                                                                 YesNoIgnoreToggle displayToggle,
-                                                                                YesNoIgnoreToggle useTansparencyToggle)
+                                                                                YesNoIgnoreToggle useTransparencyToggle)
         {
             InitESWPropertyByClassName(ws, eswClassName, 
                                                         displayToggle,
@@ -928,7 +918,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                                                         DockableWindowOrient.ignore,
                                                         YesNoIgnoreToggle.ignore,
                                                         OnOffIgnoreToggle.ignore,
-                                                        useTansparencyToggle);
+                                                        useTransparencyToggle);
         }
 
         private void InitESWPropertyByClassName(Workspace ws, string eswClassName, 
@@ -1000,7 +990,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             QuickAccessToolbar qabar = ws.CustomizationSection.getMenuObj("QAT_TOOLBAR1") as QuickAccessToolbar;
             if (null != qabar)
             {
-                WorkspaceQuickAccessToolbar wsqabar = new WorkspaceQuickAccessToolbar(ws, qabar);
+                new WorkspaceQuickAccessToolbar(ws, qabar);
             }
         }
 
@@ -1047,8 +1037,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             }
             if (IsCustomWorkspaceSelected(settings, CustomWorkspace.PhotoRendering))                    // Rendering
             {
-                WorkspaceDockableWindow dw = null;
-                dw = SetDockableWindowsByName(ws, "{9278AB26-9620-4FC2-87F1-E4C1187D2EEA}", //Material Palette
+                WorkspaceDockableWindow dw = SetDockableWindowsByName(ws, "{9278AB26-9620-4FC2-87F1-E4C1187D2EEA}", //Material Palette
                                      YesNoIgnoreToggle.yes,
                                      DockableWindowOrient.right,
                                      YesNoIgnoreToggle.yes,
@@ -1283,23 +1272,23 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             };
 
             bool bHasRibbon = false;
-            int _workspaceType = (int)settings.CustomWorkspace & ~(int)CustomWorkspace.ReviewMarkup & ~(int)CustomWorkspace.SheetSets;
-            switch (_workspaceType)
+            int workspaceType = settings.CustomWorkspace & ~(int)CustomWorkspace.ReviewMarkup & ~(int)CustomWorkspace.SheetSets;
+            switch (workspaceType)
             {
-                case 1:
+                case (int)CustomWorkspace.Modeling:
                     {
                         DeleteAllRibbonTabs(ws);
                         bHasRibbon = AddRibbonTabs(ws, modelingRibbonTabs);
                     }
                     break;
-                case 2:
+                case (int)CustomWorkspace.PhotoRendering:
                     {
                         DeleteAllRibbonTabs(ws);
                         bHasRibbon = AddRibbonTabs(ws, renderRibbonTabs);
 
                     }
                     break;
-                case 3:
+                case (int)(CustomWorkspace.Modeling | CustomWorkspace.PhotoRendering):
                     {
                         DeleteAllRibbonTabs(ws);
                         bHasRibbon = AddRibbonTabs(ws, modelingRenderRibbonTabs);
@@ -1330,10 +1319,10 @@ namespace Autodesk.AutoCAD.MyAutoCAD
         private bool AddRibbonTabs(Workspace ws, string[] ribbonTabIDs)
         {
             bool bHasRibbon = true;
-            string _tabIDFormat = "ID_Tab{0}";
+            string tabIdFormat = "ID_Tab{0}";
             foreach (string tabId in ribbonTabIDs)
             {
-                RibbonTabSource rts = ws.CustomizationSection.MenuGroup.RibbonRoot.FindTab(String.Format(_tabIDFormat, tabId));
+                RibbonTabSource rts = ws.CustomizationSection.MenuGroup.RibbonRoot.FindTab(String.Format(tabIdFormat, tabId));
                 if (null != rts)
                 {
                     WSRibbonTabSourceReference wsRts = WSRibbonTabSourceReference.Create(rts);
@@ -1392,7 +1381,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
         public void Dispose()
         {
-            s_intance = null;
+            s_instance = null;
         }
 
         #endregion
