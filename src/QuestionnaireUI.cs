@@ -144,11 +144,6 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                     page = new WorkspaceConfigPage();
                 }
 
-                if (null == page)
-                {
-                    return;
-                }
-
                 NavigationService.Navigate(page);
             }
             else if (MyAutoCADService.Instance.MyProductInfo.isLT)
@@ -157,11 +152,6 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                 if (null == page)
                 {
                     page = new TemplatePage();
-                }
-
-                if (null == page)
-                {
-                    return;
                 }
 
                 NavigationService.Navigate(page);
@@ -223,11 +213,6 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                 if (null == page)
                 {
                     page = new SkipPage();
-                }
-
-                if (null == page)
-                {
-                    return;
                 }
 
                 page.PrePage = SkipPage.PrePageEnum.Industry;
@@ -548,11 +533,6 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                 page = new TemplatePage();
             }
 
-            if (null == page)
-            {
-                return;
-            }
-
             NavigationService.Navigate(page);
         }
 
@@ -578,10 +558,6 @@ namespace Autodesk.AutoCAD.MyAutoCAD
                     page = new SkipPage();
                 }
 
-                if (null == page)
-                {
-                    return;
-                }
                 page.PrePage = SkipPage.PrePageEnum.WorkspaceConfig;
 
                 NavigationService.Navigate(page);
@@ -594,19 +570,19 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
             if (ThreeDModeling.IsChecked == true)
             {
-                workspace = workspace | 1;
+                workspace = workspace | (int)CustomWorkspace.Modeling;
             }
             if (Rendering.IsChecked == true)
             {
-                workspace = workspace | 2;
+                workspace = workspace | (int)CustomWorkspace.PhotoRendering;
             }
             if (Markup.IsChecked == true)
             {
-                workspace = workspace | 4;
+                workspace = workspace | (int)CustomWorkspace.ReviewMarkup;
             }
             if (SheetSet.IsChecked == true)
             {
-                workspace = workspace | 8;
+                workspace = workspace | (int)CustomWorkspace.SheetSets;
             }
 
             MyAutoCADService.Instance.Settings.CustomWorkspace = workspace;

@@ -386,16 +386,11 @@ namespace Autodesk.AutoCAD.MyAutoCAD
             }
             else
             {
-                SkipPage page = MyAutoCADService.Instance.GetCachedPage<SkipPage>() as SkipPage;
+                SkipPage page = MyAutoCADService.Instance.GetCachedPage<SkipPage>();
 
                 if (page == null)
                 {
                     page = new SkipPage();
-                }
-
-                if (page == null)
-                {
-                    return;
                 }
 
                 page.PrePage = SkipPage.PrePageEnum.Template;
