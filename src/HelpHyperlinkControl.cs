@@ -146,7 +146,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
         /// <summary>
         /// Accessors for the dependency properties
         /// </summary>
-        #region Accessors for DepedencyProperties
+        #region Accessors for DependencyProperties
         public string HelpText
         {
             get { return (string)GetValue(HelpTextProperty); }

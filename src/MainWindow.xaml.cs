@@ -59,7 +59,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
             helpHyperlinkList.Clear();
             foreach(HelpHyperLink hyperLink in links)
-                this.m_infoBar.HelpHyperlinkList.Add(hyperLink);
+                helpHyperlinkList.Add(hyperLink);
         }
 
         public void Close(bool bSilent)

@@ -35,9 +35,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
 
         public static object GetResource (string strResName)
         {
-            object objRes = Resources[strResName];
-
-            return objRes;
+            return Resources[strResName];
         }
 
         public static Image GetImageResource (string strResName)

@@ -82,12 +82,9 @@ namespace Autodesk.AutoCAD.MyAutoCAD
         public static int RibbonNotAdded(Window parent, string wsName, string cuiPath)
         {   // Show the warning task dialog that says that MyAutoCAD ribbon can't be added.
             TaskDialog tskdlg = TaskDialog.CreateFromFile(Module.Uri, "TaskDialog_MyAutoCADRibbonNotAdded");
-            var strMainInstruction = tskdlg.MainInstruction;
-            tskdlg.MainInstruction = string.Format(strMainInstruction, wsName);
-
-            var strContentText = tskdlg.ContentText;
-            tskdlg.ContentText = string.Format(strContentText, cuiPath);
-            return (int)ShowTaskDialog(tskdlg, parent);
+            tskdlg.MainInstruction = string.Format(tskdlg.MainInstruction, wsName);
+            tskdlg.ContentText = string.Format(tskdlg.ContentText, cuiPath);
+            return ShowTaskDialog(tskdlg, parent);
         }
 
         #endregion
