@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Win32;
-using Autodesk.Windows;
 
 namespace Autodesk.AutoCAD.MyAutoCAD
 {

@@ -1,12 +1,3 @@
-using System.Security.Permissions;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Interop;
-using System.Windows.Threading;
-
-using Autodesk.AutoCAD.Runtime;
-using AsyncTimer = System.Windows.Forms.Timer;
-
 namespace Autodesk.AutoCAD.MyAutoCAD
 {
     #region CustomSettingsDataStructures

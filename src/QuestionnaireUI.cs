@@ -1,14 +1,7 @@
 using System;
-using System.Linq;
-using System.Security.Permissions;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
-using System.Windows.Navigation;
-using System.Windows.Interop;
-using System.Windows.Threading;
 
-using Autodesk.AutoCAD.Runtime;
 using Microsoft.Win32;
 
 namespace Autodesk.AutoCAD.MyAutoCAD

@@ -1,12 +1,8 @@
-using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Navigation;
 
 using Microsoft.Win32;
-
-using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.MyAutoCAD
 {
