@@ -15,7 +15,7 @@ namespace Autodesk.AutoCAD.MyAutoCAD
         {
             InitializeComponent();
 
-            m_page1.Content = new IndustryPage();
+            m_pageFrame.Content = new IndustryPage();
         }
     }
 
